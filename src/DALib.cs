@@ -34,7 +34,7 @@ namespace DALib
             try
             {
                 chan = new IpcClientChannel(props, clientProv);
-                ChannelServices.RegisterChannel(chan, true);
+                ChannelServices.RegisterChannel(chan, Type.GetType("Mono.Runtime") == null);
                 certsvcIf = (Interfaces)Activator.GetObject(
                 typeof(Interfaces),
                           BrivivelCertSvc.BrivivelCertSvc.ChannelId
