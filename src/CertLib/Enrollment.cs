@@ -49,7 +49,7 @@ namespace CertLib
             return Add(FindCert.TemplateOid(certificate), certificate.Subject, null, target, out reason);
         }
 
-        internal static bool Add(string template, string subject, X509Certificate2 authority, EnrollmentTarget target, out string reason)
+        static bool Add(string template, string subject, X509Certificate2 authority, EnrollmentTarget target, out string reason)
         {
             try
             {
