@@ -113,6 +113,7 @@ namespace DALib
                 }
 
                 FindCert.PruneUserCertificates(policy.UserCertificateTemplateOID, policy.CertificateAgeLimit, false);
+                return EndTaskContinue(EventId.Success, BaseStrings.GetString(BaseStrings.DALib_User_Enrollment_Name_OK));
             }
 
             // is there an RA certificate? 

@@ -23,22 +23,23 @@ namespace Tests
         [Fact]
         public void ForceEnrollUserCertificateReplacesTheCertificate()
         {
+            Machine.Reset();
+            Machine.Plant("DARequestAgent", 0);
             AssertReplaced(new ForceEnrollUserCertificate(), 1);
         }
 
         [Fact]
-        public void EnrollUserCertificateRenewsACertificatePastTheAgeLimit()
+        public void EnrollUserCertificateRenewsACertificatePastTheAgeLimitWithoutRACertificate()
         {
+            Machine.Reset();
             AssertReplaced(new EnrollUserCertificate(), 200);
         }
 
         /// <summary>
-        /// With an RA certificate and a user certificate valid from daysAgo, the task leaves one new user certificate.
+        /// With a user certificate valid from daysAgo, the task leaves one new user certificate.
         /// </summary>
         static void AssertReplaced(DALibBaseTask task, int daysAgo)
         {
-            Machine.Reset();
-            Machine.Plant("DARequestAgent", 0);
             X509Certificate2 old = Machine.Plant("DAUser", daysAgo);
             Assert.Equal(TaskDisposition.TaskContinue, task.Run().Disposition);
             Assert.NotEqual(old.Thumbprint, Assert.Single(Machine.Certificates(Machine.UserEku)).Thumbprint);
