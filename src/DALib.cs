@@ -40,9 +40,9 @@ namespace DALib
                           BrivivelCertSvc.BrivivelCertSvc.ChannelId
                 );
             }
-            catch (Exception proben)
+            catch (Exception e)
             {
-                Console.WriteLine(proben.Message);
+                Console.WriteLine(e.Message);
                 return false;
             }
             return true;
@@ -193,7 +193,7 @@ namespace DALib
 
                 FindCert.CertificateState result = client.certsvcIf.CheckMachineCertificate(certificate.Thumbprint);
 
-                if ((result < FindCert.CertificateState.Ok))
+                if (result < FindCert.CertificateState.Ok)
                 {
                     if (!m_State.CheckDomainConnectivity())
                     {
