@@ -85,7 +85,7 @@ namespace Tests
 
         public static string TemplateOid(X509Certificate2 certificate)
         {
-            return Asn1Sequence.GetInstance(certificate.Extensions["1.3.6.1.4.1.311.21.7"].RawData)[0].ToString();
+            return Asn1Sequence.GetInstance(certificate.Extensions[EnterpriseCA.TemplateExtensionOid].RawData)[0].ToString();
         }
 
         /// <summary>

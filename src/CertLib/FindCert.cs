@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using CertificateAuthority;
 using Org.BouncyCastle.Asn1;
 
 namespace CertLib
@@ -97,7 +98,7 @@ namespace CertLib
 
         internal static string TemplateOid(X509Certificate2 certificate)
         {
-            X509Extension extension = certificate.Extensions["1.3.6.1.4.1.311.21.7"];
+            X509Extension extension = certificate.Extensions[EnterpriseCA.TemplateExtensionOid];
             return extension == null ? null : ((DerObjectIdentifier)Asn1Sequence.GetInstance(extension.RawData)[0]).Id;
         }
 
